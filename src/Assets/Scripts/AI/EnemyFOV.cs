@@ -1,0 +1,16 @@
+using System.Linq;
+using UnityEngine;
+
+public class EnemyFOV : MonoBehaviour
+{
+    [SerializeField] private float viewRadius = 15f;
+    [SerializeField] private float viewAngle = 90f;
+    [SerializeField] private LayerMask targetLayerMask;
+
+    // Nearest target inside the view radius and angle, null when there is none
+    public Transform closestTarget => Physics.OverlapSphere(transform.position, viewRadius, targetLayerMask)
+        .Select(target => target.transform)
+        .Where(target => Vector3.Angle(transform.forward, target.position - transform.position) < viewAngle / 2)
+        .OrderBy(target => Vector3.Distance(transform.position, target.position))
+        .FirstOrDefault();
+}
