@@ -1,6 +1,4 @@
-// The start: does Unity's and Mirror's part. Builds the scene, spawns the enemy on the server and runs frames.
-using System;
-using System.Collections.Generic;
+// The start: builds the scene, spawns the enemy on the server and runs frames.
 using System.Reflection;
 using FMODUnity;
 using Mirror;
@@ -28,7 +26,7 @@ public static class Scene
     public static readonly Vector3 PlayerStart = new(0, 0, -30);
     public static readonly Vector3[] Destinations = { new(4, 0, 0), new(0, 0, 4), new(-4, 0, 0), new(0, 0, -4) };
 
-    // Builds what the prefabs hold; the enemy wakes as a whole, as Unity instantiates a prefab
+    // Builds what the prefabs hold; the enemy wakes as a whole
     public static (EnemyAI enemy, PlayerMovement player) Build()
     {
         World.Clear();

@@ -1,10 +1,11 @@
-// Stand-in for Unity's NavMeshAgent: walks straight at its destination, no NavMesh is built.
+// Stand-in for Unity's NavMeshAgent: finds each path at once and walks it straight, no NavMesh is built.
 namespace UnityEngine.AI;
 
 public class NavMeshAgent : Behaviour
 {
     public float speed;
     public bool hasPath { get; private set; }
+    public bool pathPending => false;
     private Vector3 _destination;
 
     // Switching the agent clears its path, as in Unity

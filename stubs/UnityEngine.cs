@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: only the members this project calls, and a World that runs the frames.
+// Stand-in for the Unity engine: the members this project calls, and a World that runs frames.
 using System.Collections;
 using System.Reflection;
 namespace UnityEngine;
@@ -133,7 +133,7 @@ public class Coroutine
         Step();
     }
 
-    // Runs to the next yield: null resumes next frame, WaitForSeconds once that much game time has passed
+    // Runs to the next yield: null resumes next frame, WaitForSeconds after that much game time
     internal void Step()
     {
         if (!_routine.MoveNext()) done = true;

@@ -24,7 +24,7 @@ public class EnemyTests
         NetworkServer.Spawn(_enemy.gameObject);
     }
 
-    // Runs frames for some game time, or until the enemy leaves the state whileIn, then expects a state
+    // Runs frames for some seconds, or until the enemy leaves whileIn, then expects a state
     private void Run(float seconds, State expected, State? whileIn = null)
     {
         for (float end = Time.time + seconds; Time.time < end && (whileIn ?? _enemy.CurrentState) == _enemy.CurrentState;) World.Step();
@@ -51,6 +51,10 @@ public class EnemyTests
     {
         PlacePlayerInView();
         Run(0.02f, State.Chase);
+        _player.transform.position = Scene.PlayerStart;
+        Run(0.02f, State.Patrol);
+        PlacePlayerInView();
+        Run(0.02f, State.Chase);
         Assert.Equal(3.5f, _agent.speed);
         Printed("ChaseStarted");
         Run(3, State.Attack, State.Chase);
@@ -69,8 +73,9 @@ public class EnemyTests
     [InlineData(PlayerMovement.PlayerState.Death)]
     public void IgnoresADownedPlayer(PlayerMovement.PlayerState state)
     {
-        _player.CurrentState = state;
         PlacePlayerInView();
+        Run(0.02f, State.Chase);
+        _player.CurrentState = state;
         Run(0.5f, State.Patrol);
     }
 

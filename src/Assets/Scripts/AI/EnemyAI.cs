@@ -183,7 +183,8 @@ public class EnemyAI : NetworkBehaviour
 
         while (CurrentState == EnemyState.Chase)
         {
-            if (_currentTarget == null)
+            CheckForTarget();
+            if (_currentTarget == null || IsTargetDeadOrRagdoll(_currentTarget))
             {
                 // Lose the target and switch state.
                 TransitionToState(EnemyState.Patrol);
@@ -212,7 +213,7 @@ public class EnemyAI : NetworkBehaviour
 
         while (CurrentState == EnemyState.Investigate)
         {
-            if (_agent.remainingDistance < 0.5f)
+            if (!_agent.pathPending && _agent.remainingDistance < 0.5f)
             {
                 TransitionToState(EnemyState.Patrol);
             }
