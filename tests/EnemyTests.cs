@@ -50,11 +50,11 @@ public class EnemyTests
     public void ChasesAttacksThenIdlesAndPatrolsAgain()
     {
         PlacePlayerInView();
-        Run(0.02f, State.Chase);
+        Run(Time.deltaTime, State.Chase);
         _player.transform.position = Scene.PlayerStart;
-        Run(0.02f, State.Patrol);
+        Run(Time.deltaTime, State.Patrol);
         PlacePlayerInView();
-        Run(0.02f, State.Chase);
+        Run(Time.deltaTime, State.Chase);
         Assert.Equal(3.5f, _agent.speed);
         Printed("ChaseStarted");
         Run(3, State.Attack, State.Chase);
@@ -74,7 +74,7 @@ public class EnemyTests
     public void IgnoresADownedPlayer(PlayerMovement.PlayerState state)
     {
         PlacePlayerInView();
-        Run(0.02f, State.Chase);
+        Run(Time.deltaTime, State.Chase);
         _player.CurrentState = state;
         Run(0.5f, State.Patrol);
     }
@@ -92,7 +92,7 @@ public class EnemyTests
 
         _listener.HearNoise(new(0, 0, 0));
         PlacePlayerInView();
-        Run(0.02f, State.Chase);
+        Run(Time.deltaTime, State.Chase);
         _listener.HearNoise(_enemy.transform.position);
         Run(0, State.Chase);
     }

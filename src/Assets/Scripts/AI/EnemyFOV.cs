@@ -6,7 +6,7 @@ public class EnemyFOV : MonoBehaviour
     [SerializeField] private float viewAngle = 90f;
     [SerializeField] private LayerMask targetLayerMask;
 
-    // Nearest target inside the view radius and angle, null when there is none
+    // The nearest target in view, or null
     public Transform closestTarget => Physics.OverlapSphere(transform.position, viewRadius, targetLayerMask)
         .Select(target => target.transform)
         .Where(target => Vector3.Angle(transform.forward, target.position - transform.position) < viewAngle / 2)
