@@ -201,7 +201,7 @@ public record struct Vector3(float x, float y, float z)
     public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
     public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
     public static float Angle(Vector3 a, Vector3 b) =>
-        MathF.Acos(Math.Clamp((a.x * b.x + a.y * b.y + a.z * b.z) / (a.magnitude * b.magnitude), -1, 1)) * 57.29578f;
+        MathF.Acos(Math.Clamp((a.x * b.x + a.y * b.y + a.z * b.z) / (a.magnitude * b.magnitude), -1, 1)) * 180 / MathF.PI;
     public override string ToString() => $"({x:F1}, {y:F1}, {z:F1})";
 }
 
